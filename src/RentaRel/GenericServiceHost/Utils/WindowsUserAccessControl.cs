@@ -1,0 +1,41 @@
+namespace RentaRel.GenericServiceHost.Utils
+{
+  using System;
+  using System.Diagnostics;
+  using System.Linq;
+  using System.Reflection;
+  using System.Security.Principal;
+
+  public static class WindowsUserAccessControl
+  {
+    public static Boolean IsAdministrator
+    {
+      get
+      {
+        // A null identity counts as not an administrator.
+        WindowsIdentity identity = WindowsIdentity.GetCurrent();
+        return identity != null && new WindowsPrincipal(identity).IsInRole(WindowsBuiltInRole.Administrator);
+      }
+    }
+
+    public static Boolean RerunAsAdministrator()
+    {
+      // Relaunches only when the OS major version is exactly 6; for any other version it returns
+      // false without relaunching.
+      if (Environment.OSVersion.Version.Major == 6)
+      {
+        // The original arguments are joined with spaces, so arguments containing spaces are split
+        // in the new process.
+        var argg = String.Join(" ", Environment.GetCommandLineArgs().Skip(1));
+        // The "runas" verb needs UseShellExecute to request elevation; this call blocks until the
+        // elevated copy exits.
+        Process elevated = Process.Start(
+          new ProcessStartInfo(Assembly.GetEntryAssembly().Location, argg) { Verb = "runas", UseShellExecute = true, CreateNoWindow = true });
+        elevated.WaitForExit();
+        return true;
+      }
+
+      return false;
+    }
+  }
+}

@@ -15,6 +15,8 @@ namespace System.Runtime.CompilerServices
   [SuppressMessage("ReSharper", "CheckNamespace", Justification = "Scoped namespace.")]
   internal sealed partial class NullableAttribute : Attribute
   {
+    public readonly Byte[] NullableFlags;
+
     /// <summary>
     /// A single flag is stored as a one-element array, so NullableFlags always holds an array.
     /// </summary>
@@ -41,6 +43,8 @@ namespace System.Runtime.CompilerServices
   [SuppressMessage("ReSharper", "CheckNamespace", Justification = "Scoped namespace.")]
   internal sealed partial class NullableContextAttribute : Attribute
   {
+    public readonly Byte Flag;
+
     /// <summary>
     /// One flag here covers the whole method or type and its members, as the summary above
     /// describes.
@@ -56,6 +60,8 @@ namespace System.Runtime.CompilerServices
   [SuppressMessage("ReSharper", "CheckNamespace", Justification = "Scoped namespace.")]
   internal sealed partial class RefSafetyRulesAttribute : Attribute
   {
+    public readonly Int32 Version;
+
     /// <summary>
     /// Stores the version number as given; the constructor places no limit on its range.
     /// </summary>

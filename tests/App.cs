@@ -41,7 +41,8 @@ namespace RentaRel.GenericServiceHost.Tests
       info.EnvironmentVariables["SC_HOME"] = Path.Combine(Folder, "sc");
       foreach (String setting in a_environment)
       {
-        info.EnvironmentVariables["ENVNODE_" + setting.Split('=')[0]] = setting.Split('=')[1];
+        String[] pair = setting.Split(new[] { '=' }, 2);
+        info.EnvironmentVariables["ENVNODE_" + pair[0]] = pair[1];
       }
 
       using (Process process = Process.Start(info))

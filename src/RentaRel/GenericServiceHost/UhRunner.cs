@@ -185,16 +185,16 @@ namespace RentaRel.GenericServiceHost
       m_diagnoser.AddFactory(lvl => serviceSettignsCheck);
 
       var baseAppSettignsCheck = new CompositeDiagnosable(
-        new AppSettingsCheck("appDiagnosticEnabled", true, new Regex(@"^true|false$", RegexOptions.IgnoreCase)),
+        new AppSettingsCheck("appDiagnosticEnabled", true, new Regex(@"^(true|false)$", RegexOptions.IgnoreCase)),
         new AppSettingsCheck(
           "appDiagnosticResultDictionaryPath",
           true,
-          new Regex(@"^[a-zA-Z]:(\[a-zA-Z_-]+)*", RegexOptions.IgnoreCase)),
+          new Regex(@"^[a-zA-Z]:(\\[a-zA-Z_-]+)*$", RegexOptions.IgnoreCase)),
         new AppSettingsCheck("applicationName", true, noWhiteChars),
         new AppSettingsCheck("eventLogAppenderEnabled", true, new Regex(@"^true$|^false$", RegexOptions.IgnoreCase)),
         new AppSettingsCheck("requestedAdditionatTimeForStart", true, new Regex(@"^\d+$", RegexOptions.IgnoreCase)),
         new AppSettingsCheck("requestedAdditionatTimeForStop", true, new Regex(@"^\d+$", RegexOptions.IgnoreCase)),
-        new AppSettingsCheck("externalIdEnabled", true, new Regex(@"^true|false$", RegexOptions.IgnoreCase)),
+        new AppSettingsCheck("externalIdEnabled", true, new Regex(@"^(true|false)$", RegexOptions.IgnoreCase)),
         new AppSettingsCheck("externalIdProviderTypeName", true, noWhiteChars));
 
       if (!onlyServiceProperties)

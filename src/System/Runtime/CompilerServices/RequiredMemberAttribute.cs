@@ -12,7 +12,7 @@ namespace System.Runtime.CompilerServices
   /// <summary>
   ///   A Run Time helper for storing required member attribute for all required initializers
   /// </summary>
-  [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Interface, AllowMultiple = true, Inherited = false)]
+  [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = true, Inherited = false)]
   [SuppressMessage("ReSharper", "CheckNamespace", Justification = "Scoped namespace.")]
   internal sealed class RequiredMemberAttribute : Attribute
   {

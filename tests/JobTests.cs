@@ -58,12 +58,12 @@ namespace RentaRel.GenericServiceHost.Tests
     public void CustomCommandsRunWithTheirArguments()
     {
       var app = new App();
-      var succeeds = app.Run(c_host, "hello a b");
+      var succeeds = app.Run(c_host, "hello a \"b  c\"");
       var fails = app.Run(c_host, "fail", "customCommand:fail=false");
       var cannotRun = app.Run(c_host, "missing", "customCommand:missing=/nonexistent/program");
 
       Assert.Equal(0, succeeds.ExitCode);
-      Assert.Contains("hello a b\n", succeeds.Output);
+      Assert.Contains("hello a b  c\n", succeeds.Output);
       Assert.Equal(1, fails.ExitCode);
       Assert.Equal(1, cannotRun.ExitCode);
       Assert.Contains("ERROR: custom command missing cannot run /nonexistent/program", cannotRun.Error);

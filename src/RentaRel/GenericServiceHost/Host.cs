@@ -32,7 +32,7 @@ namespace RentaRel.GenericServiceHost
     public Boolean HandleCustomCommand(ConsoleArguments a_arguments)
     {
       String[] commandLine = m_configuration.CustomCommands[a_arguments.Command].Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
-      String arguments = String.Join(" ", commandLine.Skip(1).Concat(a_arguments.CommandArgs));
+      String arguments = String.Join(" ", commandLine.Skip(1).Concat(a_arguments.CommandArgs.Select(WindowsUserAccessControl.QuoteArgument)));
       try
       {
         using (Process process = Process.Start(new ProcessStartInfo(commandLine[0], arguments) { UseShellExecute = false }))

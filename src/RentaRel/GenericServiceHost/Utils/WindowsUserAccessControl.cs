@@ -5,6 +5,7 @@ namespace RentaRel.GenericServiceHost.Utils
   using System.Linq;
   using System.Reflection;
   using System.Security.Principal;
+  using System.Text.RegularExpressions;
 
   public static class WindowsUserAccessControl
   {
@@ -24,9 +25,8 @@ namespace RentaRel.GenericServiceHost.Utils
       // false without relaunching.
       if (Environment.OSVersion.Version.Major == 6)
       {
-        // The original arguments are joined with spaces, so arguments containing spaces are split
-        // in the new process.
-        var argg = String.Join(" ", Environment.GetCommandLineArgs().Skip(1));
+        // Each original argument is quoted, so the new process gets the same arguments.
+        var argg = String.Join(" ", Environment.GetCommandLineArgs().Skip(1).Select(QuoteArgument));
         // The "runas" verb needs UseShellExecute to request elevation; this call blocks until the
         // elevated copy exits.
         Process elevated = Process.Start(
@@ -36,6 +36,13 @@ namespace RentaRel.GenericServiceHost.Utils
       }
 
       return false;
+    }
+
+    public static String QuoteArgument(String a_argument)
+    {
+      // Backslashes before a quote or the closing quote are doubled, as the Windows command line
+      // reads them.
+      return "\"" + Regex.Replace(a_argument, @"(\\+)(?=""|\z)", "$1$1").Replace("\"", "\\\"") + "\"";
     }
   }
 }

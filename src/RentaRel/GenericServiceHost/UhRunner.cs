@@ -33,7 +33,7 @@ namespace RentaRel.GenericServiceHost
     public void Run(String[] a_args)
     {
       //initialize logging of ConfigReplacer
-      m_configurator.IntializeLoggerRefresh();
+      m_configurator.InitializeLoggerRefresh();
 
       m_configurator.ReplaceConfiguration();
 
@@ -171,7 +171,7 @@ namespace RentaRel.GenericServiceHost
 
       // Service identity settings are always checked; the base application settings are added only
       // when a full start follows.
-      var serviceSettignsCheck = new CompositeDiagnosable(
+      var serviceSettingsCheck = new CompositeDiagnosable(
         new AppSettingsCheck("serviceName", true, noWhiteChars),
         new AppSettingsCheck("displayName", true, noWhiteChars),
         new AppSettingsCheck("description", true, noWhiteChars),
@@ -182,9 +182,9 @@ namespace RentaRel.GenericServiceHost
 
       // Factories are added to the shared diagnoser on each call, so calling this more than once
       // registers the checks again.
-      m_diagnoser.AddFactory(lvl => serviceSettignsCheck);
+      m_diagnoser.AddFactory(lvl => serviceSettingsCheck);
 
-      var baseAppSettignsCheck = new CompositeDiagnosable(
+      var baseAppSettingsCheck = new CompositeDiagnosable(
         new AppSettingsCheck("appDiagnosticEnabled", true, new Regex(@"^(true|false)$", RegexOptions.IgnoreCase)),
         new AppSettingsCheck(
           "appDiagnosticResultDictionaryPath",
@@ -198,7 +198,7 @@ namespace RentaRel.GenericServiceHost
         new AppSettingsCheck("externalIdProviderTypeName", true, noWhiteChars));
 
       if (!onlyServiceProperties)
-        m_diagnoser.AddFactory(lvl => baseAppSettignsCheck);
+        m_diagnoser.AddFactory(lvl => baseAppSettingsCheck);
 
       // The exception handler logs diagnostic failures; the value 10 is passed to the diagnoser as
       // is.

@@ -24,7 +24,7 @@ namespace RentaRel.GenericServiceHost.Configuration
 
     private static ILog Logger => LogManager.GetLogger(typeof(HostConfigurator));
 
-    public void IntializeLoggerRefresh()
+    public void InitializeLoggerRefresh()
     {
       LogManager.Adapter = new ConsoleOutLoggerFactoryAdapter();
     }

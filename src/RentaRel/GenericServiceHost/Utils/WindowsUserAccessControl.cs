@@ -26,11 +26,11 @@ namespace RentaRel.GenericServiceHost.Utils
       if (Environment.OSVersion.Version.Major == 6)
       {
         // Each original argument is quoted, so the new process gets the same arguments.
-        var argg = String.Join(" ", Environment.GetCommandLineArgs().Skip(1).Select(QuoteArgument));
+        var arguments = String.Join(" ", Environment.GetCommandLineArgs().Skip(1).Select(QuoteArgument));
         // The "runas" verb needs UseShellExecute to request elevation; this call blocks until the
         // elevated copy exits.
         Process elevated = Process.Start(
-          new ProcessStartInfo(Assembly.GetEntryAssembly().Location, argg) { Verb = "runas", UseShellExecute = true, CreateNoWindow = true });
+          new ProcessStartInfo(Assembly.GetEntryAssembly().Location, arguments) { Verb = "runas", UseShellExecute = true, CreateNoWindow = true });
         elevated.WaitForExit();
         return true;
       }

@@ -161,8 +161,7 @@ namespace RentaRel.GenericServiceHost
       }
 
       //in case of warning, it should be warning instead of error
-      Boolean configurationIsValid = errors.All(x => x.Status != DiagnosticStatus.Error);
-      return configurationIsValid;
+      return errors.All(x => x.Status != DiagnosticStatus.Error);
     }
 
     private IEnumerable<DiagnosticResult> MainAppSettingsCheck(bool onlyServiceProperties)

@@ -1,5 +1,4 @@
-#if NETCOREAPP3_0
-#else
+#if !NETCOREAPP3_0
 #pragma warning disable SA1403 // File may only contain a single namespace
 #pragma warning disable SA1649 // File name must match first type name
 #pragma warning disable SA1402 // File may only contain a single class
